@@ -1,0 +1,7 @@
+using BraneVio.Collision;
+
+namespace BraneVio.Space {
+    interface IRelation {
+        void UpdateStatus();
+    }
+}
