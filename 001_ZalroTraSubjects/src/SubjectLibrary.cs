@@ -16,6 +16,8 @@ namespace ZalroTra.Subjects
         }
         protected override void OnSubjectAdded()
         {
+            this.AddPointingRay("Default", this.Segments["Lens"], 20.0);
+            this.AddPointingRay("Backpoint", this.Segments["Lens"], 20.0);
             this.AddPointingRay("LeftSide", this.Segments["Lens"], 20.0);
             this.AddPointingRay("RightSide", this.Segments["Lens"], 20.0);
             this.collisionvolume = new Sphere();

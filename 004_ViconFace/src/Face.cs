@@ -336,7 +336,7 @@ namespace ViconFace
             if (head.IsVisible && head.IsMoving) watch = 2;
             else if (light.Subject.IsVisible && light.Subject.IsMoving) watch = 1;
             else if (head.IsVisible) watch = 2;
-            else if (light.Subject.IsVisible) watch = 2;
+            else if (light.Subject.IsVisible) watch = 1;
             else watch = 0;
         }
         private void PlaySound(string filename)

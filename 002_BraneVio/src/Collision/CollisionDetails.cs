@@ -82,11 +82,19 @@ namespace BraneVio.Collision {
         }
 
         private void DetectCollision(Vector3 vec, Ray ray) {
-            throw new Exception("This method has not yet been implemented.");
+            double t = Math.Max(0, (vec - ray.Origin).DotProduct(ray.Direction) / ray.Direction.DotProduct(ray.Direction));
+            this.nearestpoint = ray.Origin + (ray.Direction * t);
+            this.distance = this.nearestpoint.Distance(vec);
+            this.collides = (this.distance == 0);
+            if(this.collides) this.intersectpoint = vec;
         }
 
         private void DetectCollision(Vector3 vec, Plane plane) {
-            throw new Exception("This method has not yet been implemented.");
+            Vector3 coord = ViconSpace.WorldToPlane(vec, plane);
+            this.distance = coord.Z;
+            this.collides = coord.Z <= 0;
+            this.nearestpoint = ViconSpace.PlaneToWorld(plane, new Vector3(coord.X, coord.Y, 0));
+            if(this.collides) this.intersectpoint = vec;
         }
 
         private void DetectCollision(Vector3 vec, Sphere sphere) {

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using BraneVio.Collision;
+
+namespace BraneVio.Space
+{
+    /// <summary>
+    /// The collision of one subject's collision volume with another's, refreshed on each update.
+    /// </summary>
+    public class SubjectRelation : IRelation
+    {
+        private TrackedSubject subject;
+        private TrackedSubject target;
+        private CollisionDetails details = null;
+        private Dictionary<string, RaySubjectRelation> dRays = new Dictionary<string, RaySubjectRelation>();
+
+        internal SubjectRelation(TrackedSubject subject, TrackedSubject target)
+        {
+            this.subject = subject;
+            this.target = target;
+        }
+
+        [System.ComponentModel.Description("The collision of the two volumes, null while either subject is not visible.")]
+        public CollisionDetails Details { get { return details; } }
+
+        /// <summary>
+        /// The relation of the first subject's named ray to the second subject's collision volume.
+        /// </summary>
+        public RaySubjectRelation this[string rayname]
+        {
+            get
+            {
+                if (!dRays.ContainsKey(rayname)) dRays.Add(rayname, new RaySubjectRelation(subject, rayname, target));
+                return dRays[rayname];
+            }
+        }
+
+        void IRelation.UpdateStatus()
+        {
+            bool ready = subject.IsVisible && target.IsVisible && subject.CollisionVolume != null && target.CollisionVolume != null;
+            details = ready ? subject.CollisionVolume.CollidesWith(target.CollisionVolume) : null;
+            foreach (IRelation r in new List<RaySubjectRelation>(dRays.Values)) r.UpdateStatus();
+        }
+    }
+}
