@@ -12,12 +12,21 @@ using Xunit;
 /// </summary>
 static class Nexus
 {
-    public static readonly string Bin = Path.GetDirectoryName(typeof(Nexus).Assembly.Location);
+    public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
     private static standin::Nexus.NexusServer server;
 
     /// <summary>
-    /// Connects to a stand-in serving sceneText (null: the sample scene) and binds the vsk/ files beside
-    /// the tests, which the test host's start folder does not hold.
+    /// Puts the vsk/ files beside the test host, where the ViconManager looks for them.
+    /// </summary>
+    static Nexus()
+    {
+        string vsk = Path.Combine(System.Windows.Forms.Application.StartupPath, "vsk");
+        Directory.CreateDirectory(vsk);
+        foreach (string f in Directory.GetFiles(Path.Combine(Bin, "vsk"))) File.Copy(f, Path.Combine(vsk, Path.GetFileName(f)), true);
+    }
+
+    /// <summary>
+    /// Connects to a stand-in serving sceneText (null: the sample scene).
     /// </summary>
     public static void Connect(string sceneText = null)
     {
@@ -27,11 +36,6 @@ static class Nexus
         ViconManager.IP = IPAddress.Loopback;
         ViconManager.Port = server.Start(0);
         Assert.True(ViconManager.Connect());
-        foreach (ViconSubject s in ViconManager.Subjects)
-        {
-            FileInfo vsk = new FileInfo(Path.Combine(Bin, "vsk", s.Name + ".vsk"));
-            if (vsk.Exists) new ViconSkeletonDefinition(vsk).BindSubject(s);
-        }
     }
 
     public static void Disconnect()

@@ -15,9 +15,9 @@ namespace ViconDraw {
 		/// One entry of a SideMenu.
 		/// </summary>
 		public class MenuItem {
-			private string text;
-			private Color forecolor;
-			private Color backcolor;
+			internal string text;
+			internal Color forecolor;
+			internal Color backcolor;
 
 			public MenuItem(string text, Color foreColor, Color backColor) {
 				this.text = text;
