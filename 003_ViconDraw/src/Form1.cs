@@ -84,13 +84,12 @@ namespace ViconDraw {
 			shadeMenu.AddItem(new SideMenu.MenuItem("", Color.White, Color.DimGray));
 			shadeMenu.AddItem(new SideMenu.MenuItem("", Color.White, Color.Black));
 
-			shadeMenu.SelectedIndex = 4;
 			UpdateShades();
+			shadeMenu.SelectedIndex = 4;
 		}
 
 		private void Form1_Load(object sender, System.EventArgs e) {
 
-			ViconManager.DataUpdated += new EventHandler(ViconManager_DataUpdated);
 			
 			bool userCancel = viconComponent1.WaitForConnection(false);
 			if (userCancel == false) {
@@ -130,10 +129,10 @@ namespace ViconDraw {
 
 			canvas = new Bitmap(1024, 600);
 			Graphics.FromImage(canvas).Clear(CANVAS_COLOR);
-			centre = new Point(this.ClientRectangle.Width / 2, this.ClientRectangle.Height / 2);
 			drawingpen.StartCap = LineCap.Round;
 			drawingpen.EndCap = LineCap.Round;
 	
+			ViconManager.DataUpdated += new EventHandler(ViconManager_DataUpdated);
 			viconComponent1.AutoPollInterval = 25;
 			viconComponent1.AutoPollingEnabled = true;
 		}
@@ -157,6 +156,7 @@ namespace ViconDraw {
 		}
 
 		private void rprHatForeDisplay_PointMove(RayPlaneRelation e) {
+			centre = new Point(this.ClientRectangle.Width / 2, this.ClientRectangle.Height / 2);
 			if (rprHatForeDisplay.PointsToward == true) {
 				lookoffset = new Point(rprHatForeDisplay.ScreenIntersection.X - centre.X, rprHatForeDisplay.ScreenIntersection.Y - centre.Y);
 			}
@@ -204,6 +204,7 @@ namespace ViconDraw {
 		}
 
 		private void Form1_Paint(object sender, System.Windows.Forms.PaintEventArgs e) {
+			if (canvas == null) return;
 			e.Graphics.FillRectangle(SystemBrushes.ControlDarkDark, new Rectangle(new Point(canvasloc.X + SHADOW_OFFSET, canvasloc.Y + SHADOW_OFFSET), canvassize));
 			e.Graphics.DrawImage(canvas, new Rectangle(canvasloc, canvassize));
 			e.Graphics.DrawRectangle(Pens.Black, new Rectangle(canvasloc, canvassize));

@@ -137,7 +137,7 @@ namespace ViconFace
             if (follow != null)
             {
                 PointF p = ToClient(follow.Markers[followmarker].Location);
-                float rx = (size.Width - irissize) / 2, ry = Math.Max(0, (size.Height - irissize) / 2);
+                float rx = (size.Width - irissize) / 2, ry = (size.Height - irissize) / 2;
                 float dx = p.X - location.X, dy = p.Y - location.Y;
                 float d = (float)Math.Sqrt(dx * dx / (rx * rx) + dy * dy / (ry * ry));
                 if (d > 1) { dx /= d; dy /= d; }
