@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Windows.Forms;
 using BraneVio;
 using BraneVio.Controls;
@@ -38,10 +36,7 @@ public class DialogTests
     [Fact]
     public void TheConnectionDialogRefusesBadInputReportsARefusalAndConnects()
     {
-        TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-        closed.Start();
-        int refused = ((IPEndPoint)closed.LocalEndpoint).Port;
-        closed.Stop();
+        int refused = Nexus.ClosedPort();
         Nexus.Connect(LibraryTests.Scene(new[] { BOARD }, BOARDFRAME));
         int port = ViconManager.Port;
         ViconManager.Disconnect();

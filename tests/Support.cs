@@ -38,6 +38,18 @@ static class Nexus
         Assert.True(ViconManager.Connect());
     }
 
+    /// <summary>
+    /// A local port on which nothing listens.
+    /// </summary>
+    public static int ClosedPort()
+    {
+        System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
     public static void Disconnect()
     {
         ViconManager.AutoPollingEnabled = false;
