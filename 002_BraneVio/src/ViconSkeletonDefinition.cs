@@ -18,7 +18,7 @@ namespace BraneVio
             document.Load(file.FullName);
         }
 
-        private static Vector3 ParseVector(string text)
+        internal static Vector3 ParseVector(string text)
         {
             string[] p = text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             return new Vector3(double.Parse(p[0], CultureInfo.InvariantCulture), double.Parse(p[1], CultureInfo.InvariantCulture), double.Parse(p[2], CultureInfo.InvariantCulture));

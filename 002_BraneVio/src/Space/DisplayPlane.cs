@@ -28,11 +28,7 @@ namespace BraneVio.Space
             if (!File.Exists(CalibrationFile)) return;
             string[] lines = File.ReadAllLines(CalibrationFile);
             Vector3[] kept = new Vector3[4];
-            for (int i = 0; i < 4; i++)
-            {
-                string[] p = lines[i].Split(' ');
-                kept[i] = new Vector3(double.Parse(p[0], CultureInfo.InvariantCulture), double.Parse(p[1], CultureInfo.InvariantCulture), double.Parse(p[2], CultureInfo.InvariantCulture));
-            }
+            for (int i = 0; i < 4; i++) kept[i] = ViconSkeletonDefinition.ParseVector(lines[i]);
             SetCorners(kept);
         }
 

@@ -25,7 +25,8 @@ namespace BraneVio.Space
         void IRelation.UpdateStatus()
         {
             PointingRay ray = PointingRay.Find(parent, rayname);
-            details = (ray != null && target.IsVisible && target.CollisionVolume != null) ? ray.CollidesWith(target.CollisionVolume) : null;
+            ICollidible volume = target.CollisionVolume;
+            details = (ray != null && target.IsVisible && volume != null) ? ray.CollidesWith(volume) : null;
         }
     }
 }

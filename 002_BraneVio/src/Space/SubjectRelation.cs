@@ -36,8 +36,9 @@ namespace BraneVio.Space
 
         void IRelation.UpdateStatus()
         {
-            bool ready = subject.IsVisible && target.IsVisible && subject.CollisionVolume != null && target.CollisionVolume != null;
-            details = ready ? subject.CollisionVolume.CollidesWith(target.CollisionVolume) : null;
+            // CollisionVolume hands out a copy on each read, so each is read once.
+            ICollidible volume = subject.CollisionVolume, targetvolume = target.CollisionVolume;
+            details = (subject.IsVisible && target.IsVisible && volume != null && targetvolume != null) ? volume.CollidesWith(targetvolume) : null;
             foreach (IRelation r in new List<RaySubjectRelation>(dRays.Values)) r.UpdateStatus();
         }
     }

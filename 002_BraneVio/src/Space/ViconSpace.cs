@@ -46,12 +46,11 @@ namespace BraneVio.Space
         /// </summary>
         public static Vector3 WorldToPlane(Vector3 pt, Plane plane)
         {
-            Vector3 x, y, n, origin;
+            Vector3 x, y, n, origin, screen;
             double sx, sy;
-            Axes(plane, out x, out y, out n, out origin, out sx, out sy);
+            Axes(plane, out x, out y, out n, out origin, out sx, out sy, out screen);
             Vector3 r = pt - origin;
-            DisplayPlane d = plane as DisplayPlane;
-            return new Vector3(r.DotProduct(x) * sx + (d == null ? 0 : d.Screen.Bounds.X), r.DotProduct(y) * sy + (d == null ? 0 : d.Screen.Bounds.Y), r.DotProduct(n));
+            return new Vector3(r.DotProduct(x) * sx + screen.X, r.DotProduct(y) * sy + screen.Y, r.DotProduct(n));
         }
 
         /// <summary>
@@ -59,14 +58,16 @@ namespace BraneVio.Space
         /// </summary>
         public static Vector3 PlaneToWorld(Plane plane, Vector3 pt)
         {
-            Vector3 x, y, n, origin;
+            Vector3 x, y, n, origin, screen;
             double sx, sy;
-            Axes(plane, out x, out y, out n, out origin, out sx, out sy);
-            DisplayPlane d = plane as DisplayPlane;
-            return origin + x * ((pt.X - (d == null ? 0 : d.Screen.Bounds.X)) / sx) + y * ((pt.Y - (d == null ? 0 : d.Screen.Bounds.Y)) / sy) + n * pt.Z;
+            Axes(plane, out x, out y, out n, out origin, out sx, out sy, out screen);
+            return origin + x * ((pt.X - screen.X) / sx) + y * ((pt.Y - screen.Y) / sy) + n * pt.Z;
         }
 
-        private static void Axes(Plane plane, out Vector3 x, out Vector3 y, out Vector3 n, out Vector3 origin, out double sx, out double sy)
+        /// <summary>
+        /// The plane's axes, origin and scales; screen is the top-left pixel of a DisplayPlane's screen, else zero.
+        /// </summary>
+        private static void Axes(Plane plane, out Vector3 x, out Vector3 y, out Vector3 n, out Vector3 origin, out double sx, out double sy, out Vector3 screen)
         {
             n = plane.Normal;
             n.Normalize();
@@ -76,6 +77,7 @@ namespace BraneVio.Space
                 x = d.XAxis; y = d.YAxis; origin = d.corners[0];
                 sx = d.Screen.Bounds.Width / d.Width;
                 sy = d.Screen.Bounds.Height / d.Height;
+                screen = new Vector3(d.Screen.Bounds.X, d.Screen.Bounds.Y, 0);
                 return;
             }
             x = n.CrossProduct(new Vector3(0, 0, 1));
@@ -84,6 +86,7 @@ namespace BraneVio.Space
             y = n.CrossProduct(x);
             origin = plane.Point;
             sx = sy = 1;
+            screen = new Vector3();
         }
 
         #endregion
