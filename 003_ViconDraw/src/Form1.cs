@@ -106,6 +106,7 @@ namespace ViconDraw {
 				}
 			}
 				
+			this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
 			viconSpace1.AddDisplay(display);
 				
 			pencil = new Pencil("Pencil");
@@ -361,7 +362,6 @@ namespace ViconDraw {
 			this.DoubleBuffered = true;
 			this.Name = "Form1";
 			this.Text = "ViconDraw";
-			this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
 			this.Load += new System.EventHandler(this.Form1_Load);
 			this.Paint += new System.Windows.Forms.PaintEventHandler(this.Form1_Paint);
 			this.contextMenuStrip1.ResumeLayout(false);
