@@ -119,4 +119,16 @@ public class ViconFaceTests : IDisposable
         Assert.Equal(Face.Expression.Hurt, Field<Face.Expression>(face, "expression"));
         Assert.Equal(1, Field<int>(face, "watch"));
     }
+
+    [Fact]
+    public void AFaceMadeWhileTheLightIsSeenWatchesItAtOnce()
+    {
+        ViconSpace space = new ViconSpace();
+        space.AddDisplay(display);
+        TrackedSubject head = new JagerHat("JagerHat");
+        space.AddSubject(wand);
+        ViconManager.ManualPoll();
+        Face face = new Face(new PointF(640, 512), new SizeF(640, 512), parent, space, display, new Flashlight(wand), head);
+        Assert.Equal(1, Field<int>(face, "watch"));
+    }
 }

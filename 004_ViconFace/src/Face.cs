@@ -67,6 +67,7 @@ namespace ViconFace
 
             PlaneSubjectRelation psrHead = space.GetRelation(head, display);
             rprHead = psrHead["Default"];
+            UpdateWatch();
         }
 
         private void rpr_PointMove(RayPlaneRelation e)
