@@ -18,8 +18,6 @@ namespace ZalroTra.Subjects
         {
             this.AddPointingRay("Default", this.Segments["Lens"], 20.0);
             this.AddPointingRay("Backpoint", this.Segments["Lens"], 20.0);
-            this.AddPointingRay("LeftSide", this.Segments["Lens"], 20.0);
-            this.AddPointingRay("RightSide", this.Segments["Lens"], 20.0);
             this.collisionvolume = new Sphere();
         }
         protected override void OnUpdatePointingVectors()

@@ -427,6 +427,9 @@ namespace BraneVio {
                                 tmplatestsub.name = chan[0].Trim();
                                 tmplatestsub.isvalid = true;
                                 AddSubject(tmplatestsub);
+                                tmplatestmarker = null;
+                                tmplatestsegment = null;
+                                tmplatestjoint = null;
                             }
                             // Add the tag to the corresponding marker, segment, or joint
                             if (chan[2].Trim().StartsWith("P")) {

@@ -28,15 +28,15 @@ namespace BraneVio.Space
         }
 
         /// <summary>
-        /// Turns an angle in radians from -90 to 90 into degrees, placing it in the quadrant given by the sign of x:
-        /// unsigned from 0 to 360 (0 = +X, 90 = +Y, 180 = -X, 270 = -Y), signed from -180 to 180.
+        /// Turns an angle in radians from -90 to 90 into degrees: signed, as it is (from -90 to 90); unsigned, placed
+        /// in the quadrant given by the sign of x, from 0 to 360 (0 = +X, 90 = +Y, 180 = -X, 270 = -Y).
         /// </summary>
         public static double GetAngleDegrees(double radians, double x, bool signed)
         {
             double angle = radians * 180 / Math.PI;
+            if (signed) return angle;
             if (x < 0) angle = 180 - angle;
-            if (signed && angle > 180) angle -= 360;
-            if (!signed && angle < 0) angle += 360;
+            if (angle < 0) angle += 360;
             return angle;
         }
 
