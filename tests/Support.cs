@@ -50,6 +50,14 @@ static class Nexus
         return port;
     }
 
+    /// <summary>
+    /// Stops the stand-in as a server that goes away does, leaving the ViconManager as it is.
+    /// </summary>
+    public static void Drop()
+    {
+        server.Stop();
+    }
+
     public static void Disconnect()
     {
         ViconManager.AutoPollingEnabled = false;

@@ -43,6 +43,8 @@ public class VisualizerTests : IDisposable
         Vicon2DVisualizer.View2DAxes[] views = { Vicon2DVisualizer.View2DAxes.OrthoXZ, Vicon2DVisualizer.View2DAxes.OrthoYZ, Vicon2DVisualizer.View2DAxes.OrthoXY };
         PointF[] points = { new PointF(1, 3), new PointF(2, 3), new PointF(1, 2) };
         PointF[] mapped = { new PointF(90, 30), new PointF(90, 30), new PointF(90, 110) };
+        // The control starts in the XY view, mapped as choosing XY maps it.
+        Assert.Equal(mapped[2], v.ViewToControl(new PointF(100, 200)));
         for (int i = 0; i < 3; i++)
         {
             Item(items[i]).PerformClick();
@@ -77,9 +79,13 @@ public class VisualizerTests : IDisposable
     [Fact]
     public void DraggingPansTheViewAndCenterViewResetsIt()
     {
+        int invalidated = 0;
+        v.Invalidated += (s, e) => invalidated++;
+        v.CreateControl();
         Raise("OnMouseDown", MouseButtons.Left, 50, 50);
         Raise("OnMouseMove", MouseButtons.Left, 80, 40);
         Assert.Equal(new PointF(130, 40), v.ViewToControl(PointF.Empty));
+        Assert.Equal(1, invalidated);
         Raise("OnMouseDown", MouseButtons.Left, 0, 0);
         Raise("OnMouseMove", MouseButtons.Left, 5, 5);
         Assert.Equal(new PointF(135, 45), v.ViewToControl(PointF.Empty));

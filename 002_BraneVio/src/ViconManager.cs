@@ -400,19 +400,19 @@ namespace BraneVio {
                     // 4: "Subject" : "Joint" : "Joint.Tag (a/t/j)"
                     string[] chan = schema[i].Split(new Char[] { ':', '<', '>' }, StringSplitOptions.RemoveEmptyEntries);
                     // Splitting on ':', '<' and '>' and dropping empty parts gives 2 parts for the
-                    // time channel and 3 for subject channels; any other count is skipped. For
-                    // example "S1:M1 <P-X>" gives "S1", "M1 " and "P-X", and the trailing space is
-                    // trimmed later.
+                    // time channel and 3 for subject channels; any other count only keeps its data
+                    // slot. For example "S1:M1 <P-X>" gives "S1", "M1 " and "P-X", and the trailing
+                    // space is trimmed later.
                     switch (chan.Length) {
                         case 2:
                             // This must be a "Time" tag.
                             if (chan[0].StartsWith("Time") && chan[0].EndsWith("fps ")) { // Note the space after the 'fps'
                                 // Parse out the data channel frequency and set the framerate to it
                                 float.TryParse(chan[0].Replace("Time", "").Replace("fps", "").Trim(), out _framerate);
-                                // The time value gets its own tag with an empty second name, so
-                                // that later tag indices still line up with data positions.
-                                _datatags.Add(new ViconTag(_datatags.Count, chan[0], "", chan[1]));
                             }
+                            // The time value gets its own tag with an empty second name, so
+                            // that later tag indices still line up with data positions.
+                            _datatags.Add(new ViconTag(_datatags.Count, chan[0], "", chan[1]));
                             break;
                         case 3:
                             // Create a new data tag.
@@ -423,10 +423,14 @@ namespace BraneVio {
                             _datatags.Add(newtag);
                             // Either a marker, segment, or a joint tag
                             if (tmplatestsub == null || !tmplatestsub.Name.Equals(chan[0].Trim())) {
-                                tmplatestsub = new ViconSubject();
-                                tmplatestsub.name = chan[0].Trim();
-                                tmplatestsub.isvalid = true;
-                                AddSubject(tmplatestsub);
+                                // A subject met again after another subject's channels takes the
+                                // rest of its channels.
+                                if (!_dSubjects.TryGetValue(chan[0].Trim(), out tmplatestsub)) {
+                                    tmplatestsub = new ViconSubject();
+                                    tmplatestsub.name = chan[0].Trim();
+                                    tmplatestsub.isvalid = true;
+                                    AddSubject(tmplatestsub);
+                                }
                                 tmplatestmarker = null;
                                 tmplatestsegment = null;
                                 tmplatestjoint = null;
@@ -466,6 +470,9 @@ namespace BraneVio {
                                 tmplatestjoint.AddTag(newtag);
                             }
                             break;
+                        default:
+                            _datatags.Add(new ViconTag(_datatags.Count, schema[i], "", ""));
+                            break;
                     }
                 }
             } // End Lock Schema
@@ -498,6 +505,9 @@ namespace BraneVio {
             // the stream ends.
             double[] data = GetViconData();
             dataupdates++;
+            // A reply cut off by the end of the stream means the server has gone: the connection
+            // is closed and the subjects keep their last values.
+            if (_endOfStream) { Disconnect(); return; }
             // A frame whose length differs from the tag count means the channel layout has
             // changed, so the schema is reloaded before any values are assigned; for example, 30
             // values against 28 tags triggers a rebuild.
@@ -552,9 +562,9 @@ namespace BraneVio {
                 Console.WriteLine(typeof(ViconManager) + ".Connect(): Vicon is Connected");
                 if (Connected != null) Connected(null, new EventArgs());
             } catch (SocketException err) {
-                // Only SocketException is caught here; the exception UpdateSchema throws for a
-                // missing schema, or an InvalidDataException from the readers, passes on to the
-                // caller.
+                // A refused or unreachable server lands here; any other failure, such as a port out
+                // of range or an InvalidDataException while reading the schema, lands in the catch
+                // below.
                 switch (err.ErrorCode) {
                     case 10050:
                         Console.WriteLine(typeof(ViconManager) + ".Connect(): Network is down.");
@@ -569,6 +579,12 @@ namespace BraneVio {
                 _connected = false;
                 // ConnectionFailed is raised with the type as its sender, while the other events
                 // use a null sender.
+                if (ConnectionFailed != null) ConnectionFailed(typeof(ViconManager), new EventArgs());
+                return _connected;
+            } catch (Exception err) {
+                // The half-open connection is closed and the attempt counts as failed.
+                Console.WriteLine(typeof(ViconManager) + ".Connect(): " + err.Message);
+                Disconnect();
                 if (ConnectionFailed != null) ConnectionFailed(typeof(ViconManager), new EventArgs());
                 return _connected;
             }
@@ -620,7 +636,7 @@ namespace BraneVio {
         } // End method SendBytes
         /// <summary>
         /// Loops because NetworkStream.Read can return fewer bytes than requested; a zero-byte read
-        /// sets _endOfStream and returns the buffer with its unread tail left as zeros.
+        /// or a read error sets _endOfStream and returns the buffer with its unread tail left as zeros.
         /// </summary>
         private static byte[] GetBytes(int count) {
             byte[] buffer = new byte[count];
@@ -635,6 +651,7 @@ namespace BraneVio {
                     read += n;
                 }
             } catch (IOException err) {
+                _endOfStream = true;
                 Console.WriteLine(typeof(ViconManager) + ".GetBytes(): " + err.StackTrace + "\n" + err.StackTrace);
             }
             return buffer;
@@ -680,6 +697,7 @@ namespace BraneVio {
                     read += n;
                 }
             } catch (IOException err) {
+                _endOfStream = true;
                 Console.WriteLine(typeof(ViconManager) + ".GetString(): " + err.StackTrace + "\n" + err.StackTrace);
             }
             // ASCII decoding replaces any byte above 127 with '?'.

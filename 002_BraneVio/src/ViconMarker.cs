@@ -51,18 +51,21 @@ namespace BraneVio
 
                     velocity = new Vector3();
                     Vector3[] lDeltas = new Vector3[Math.Min(lHistory.Count - 2, ViconManager.HistorySmooth - 1)];
+                    //The deltas are taken over the newest frames, ending with the frame just added
+                    int first = lHistory.Count - 1 - lDeltas.Length;
 
                     int i;
                     for (i = 0; i < lHistory.Count - 2 && i < ViconManager.HistorySmooth - 1; i++)
                     {
-                        lDeltas[i].X = lHistory[i + 1].WorldLocation.X - lHistory[i].WorldLocation.X;
-                        lDeltas[i].Y = lHistory[i + 1].WorldLocation.Y - lHistory[i].WorldLocation.Y;
-                        lDeltas[i].Z = lHistory[i + 1].WorldLocation.Z - lHistory[i].WorldLocation.Z;
+                        lDeltas[i].X = lHistory[first + i + 1].WorldLocation.X - lHistory[first + i].WorldLocation.X;
+                        lDeltas[i].Y = lHistory[first + i + 1].WorldLocation.Y - lHistory[first + i].WorldLocation.Y;
+                        lDeltas[i].Z = lHistory[first + i + 1].WorldLocation.Z - lHistory[first + i].WorldLocation.Z;
                         velocity.X += lDeltas[i].X;
                         velocity.Y += lDeltas[i].Y;
                         velocity.Z += lDeltas[i].Z;
                     }
-                    velocity = velocity / ((lHistory[i].TimeStamp.Ticks - lHistory[0].TimeStamp.Ticks) / 10000000.0);
+                    double interval = (lHistory[first + i].TimeStamp.Ticks - lHistory[first].TimeStamp.Ticks) / 10000000.0;
+                    velocity = velocity / interval;
 
                     //Dont set acceleration until we have more than one velocity delta to measure
                     if (lHistory.Count < 4) return;
@@ -71,14 +74,15 @@ namespace BraneVio
                     Vector3[] lAccel = new Vector3[lDeltas.Length - 1];
                     for (i = 0; i < lDeltas.Length - 1; i++)
                     {
-                        lAccel[i].X = lDeltas[i].X - lDeltas[i + 1].X;
-                        lAccel[i].Y = lDeltas[i].Y - lDeltas[i + 1].Y;
-                        lAccel[i].Z = lDeltas[i].Z - lDeltas[i + 1].Z;
+                        lAccel[i].X = lDeltas[i + 1].X - lDeltas[i].X;
+                        lAccel[i].Y = lDeltas[i + 1].Y - lDeltas[i].Y;
+                        lAccel[i].Z = lDeltas[i + 1].Z - lDeltas[i].Z;
                         acceleration.X += lAccel[i].X;
                         acceleration.Y += lAccel[i].Y;
                         acceleration.Z += lAccel[i].Z;
                     }
-                    acceleration = acceleration / ((lHistory[i].TimeStamp.Ticks - lHistory[0].TimeStamp.Ticks) / 10000000.0);
+                    //The summed change of the deltas over the mean frame time is a change of velocity, taken over i frames
+                    acceleration = acceleration / (interval / lDeltas.Length * interval / lDeltas.Length * i);
                 }
             }
         }

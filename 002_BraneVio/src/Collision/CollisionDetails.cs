@@ -92,7 +92,7 @@ namespace BraneVio.Collision {
         private void DetectCollision(Vector3 vec, Plane plane) {
             Vector3 coord = ViconSpace.WorldToPlane(vec, plane);
             this.distance = coord.Z;
-            this.collides = coord.Z <= 0;
+            this.collides = coord.Z == 0;
             this.nearestpoint = ViconSpace.PlaneToWorld(plane, new Vector3(coord.X, coord.Y, 0));
             if(this.collides) this.intersectpoint = vec;
         }
@@ -188,7 +188,7 @@ namespace BraneVio.Collision {
 
         private void DetectCollision(Plane plane, Sphere sphere) {
             Vector3 coord = ViconSpace.WorldToPlane(sphere.Centroid, plane);
-            this.collides = coord.Z <= sphere.Radius;
+            this.collides = Math.Abs(coord.Z) <= sphere.Radius;
             this.distance = coord.Z;
             this.intersectpoint = ViconSpace.PlaneToWorld(plane, new Vector3(coord.X, coord.Y, 0));
             if(this.collides) this.nearestpoint = this.intersectpoint;

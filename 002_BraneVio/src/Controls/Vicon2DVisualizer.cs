@@ -87,7 +87,7 @@ namespace BraneVio.Controls
         private int gridlinesubdivs = 10;
         private string xlabel = "X", ylabel = "Y";
         private Color xcolor = Color.Red, ycolor = Color.Blue;
-        private float xflip = -1.0f, yflip = -1.0f;
+        private float xflip = -1.0f, yflip = 1.0f;
 
         private List<TrackedSubjectEntry> lSubjects = new List<TrackedSubjectEntry>();
         private List<DisplayPlaneEntry> lDisplays = new List<DisplayPlaneEntry>();
@@ -263,15 +263,18 @@ namespace BraneVio.Controls
         private void StrokeText(Graphics g, string text, Font font, Color textcol, Color bordercol,
             PointF loc, float width)
         {
-            g.DrawString(text, font, new SolidBrush(bordercol),
+            SolidBrush border = new SolidBrush(bordercol), fill = new SolidBrush(textcol);
+            g.DrawString(text, font, border,
                 new PointF(loc.X + width, loc.Y + width));
-            g.DrawString(text, font, new SolidBrush(bordercol),
+            g.DrawString(text, font, border,
                 new PointF(loc.X + width, loc.Y - width));
-            g.DrawString(text, font, new SolidBrush(bordercol),
+            g.DrawString(text, font, border,
                 new PointF(loc.X - width, loc.Y - width));
-            g.DrawString(text, font, new SolidBrush(bordercol),
+            g.DrawString(text, font, border,
                 new PointF(loc.X - width, loc.Y + width));
-            g.DrawString(text, font, new SolidBrush(textcol), loc);
+            g.DrawString(text, font, fill, loc);
+            border.Dispose();
+            fill.Dispose();
         }
 
         private void DrawGrid(Graphics g)
@@ -298,7 +301,7 @@ namespace BraneVio.Controls
                 }
 
 
-                g.DrawLine(new Pen(col), ViewToControl(new PointF(x, ystart)), ViewToControl(new PointF(x, yend)));
+                using (Pen p = new Pen(col)) g.DrawLine(p, ViewToControl(new PointF(x, ystart)), ViewToControl(new PointF(x, yend)));
             }
 
             for (float y = ystart; y < yend; y+=subdivspacing)
@@ -314,21 +317,23 @@ namespace BraneVio.Controls
                     else col = Color.Transparent;
                 }
 
-                g.DrawLine(new Pen(col), ViewToControl(new PointF(xstart, y)), ViewToControl(new PointF(xend, y)));
+                using (Pen p = new Pen(col)) g.DrawLine(p, ViewToControl(new PointF(xstart, y)), ViewToControl(new PointF(xend, y)));
             }
 
-            g.DrawLine(new Pen(ycolor), ViewToControl(new PointF(0, ystart)), ViewToControl(new PointF(0, yend)));
-            g.DrawLine(new Pen(xcolor), ViewToControl(new PointF(xstart, 0)), ViewToControl(new PointF(xend, 0)));
+            using (Pen p = new Pen(ycolor)) g.DrawLine(p, ViewToControl(new PointF(0, ystart)), ViewToControl(new PointF(0, yend)));
+            using (Pen p = new Pen(xcolor)) g.DrawLine(p, ViewToControl(new PointF(xstart, 0)), ViewToControl(new PointF(xend, 0)));
 
+            Font bold = new Font(Font, FontStyle.Bold);
             PointF lbl = ViewToControl(new PointF(0, bounds.Bottom));
-            lbl.X -= g.MeasureString(ylabel, new Font(Font, FontStyle.Bold)).Width / 2;
+            lbl.X -= g.MeasureString(ylabel, bold).Width / 2;
             lbl.Y -= Font.Height/2 + (yflip * Font.Height);
 
-            StrokeText(g, ylabel, new Font(Font, FontStyle.Bold), ycolor, SystemColors.Control, lbl, 1);
+            StrokeText(g, ylabel, bold, ycolor, SystemColors.Control, lbl, 1);
 
             lbl = ViewToControl(new PointF(bounds.Right, 0));
             lbl.Y -= Font.Height/2;
-            StrokeText(g, xlabel, new Font(Font, FontStyle.Bold), xcolor, SystemColors.Control, lbl, 1);
+            StrokeText(g, xlabel, bold, xcolor, SystemColors.Control, lbl, 1);
+            bold.Dispose();
         }
 
         private void DrawSubjects(Graphics g)
@@ -346,7 +351,7 @@ namespace BraneVio.Controls
                 {
                     pt = VectorToControl(m.Location);
 
-                    g.FillEllipse(new SolidBrush(subject_col),
+                    using (SolidBrush b = new SolidBrush(subject_col)) g.FillEllipse(b,
                         new RectangleF(pt.X - 2, pt.Y - 2, 4, 4));
                 }
 
@@ -354,7 +359,7 @@ namespace BraneVio.Controls
                 {
                     foreach (ViconMarker[] stick in e.Subject.ViconSubject.Sticks)
                     {
-                        g.DrawLine(new Pen(subject_col,1), VectorToControl(stick[0].Location), VectorToControl(stick[1].Location));
+                        using (Pen p = new Pen(subject_col,1)) g.DrawLine(p, VectorToControl(stick[0].Location), VectorToControl(stick[1].Location));
                     }
                 }
             }
@@ -375,22 +380,22 @@ namespace BraneVio.Controls
                     {
                         pt = VectorToControl(e.Display.corners[i]);
 
-                        g.FillEllipse(new SolidBrush(display_col),
+                        using (SolidBrush b = new SolidBrush(display_col)) g.FillEllipse(b,
                             new RectangleF(pt.X - 2, pt.Y - 2, 4, 4));
                     }
 
-                    g.DrawLine(new Pen(display_col, 1),VectorToControl(e.Display.corners[0]),
+                    using (Pen p = new Pen(display_col, 1)) g.DrawLine(p, VectorToControl(e.Display.corners[0]),
                         VectorToControl(e.Display.corners[1]));
-                    g.DrawLine(new Pen(display_col, 1), VectorToControl(e.Display.corners[0]),
+                    using (Pen p = new Pen(display_col, 1)) g.DrawLine(p, VectorToControl(e.Display.corners[0]),
                         VectorToControl(e.Display.corners[2]));
-                    g.DrawLine(new Pen(display_col, 1), VectorToControl(e.Display.corners[2]),
+                    using (Pen p = new Pen(display_col, 1)) g.DrawLine(p, VectorToControl(e.Display.corners[2]),
                         VectorToControl(e.Display.corners[3]));
-                    g.DrawLine(new Pen(display_col, 1), VectorToControl(e.Display.corners[1]),
+                    using (Pen p = new Pen(display_col, 1)) g.DrawLine(p, VectorToControl(e.Display.corners[1]),
                         VectorToControl(e.Display.corners[3]));
 
                     pt = VectorToControl(e.Display.Center);
-                    g.DrawEllipse(new Pen(display_col, 1), new RectangleF(pt.X-2, pt.Y-2, 4, 4));
-                    g.DrawLine(new Pen(display_col, 1), pt,VectorToControl(e.Display.Center + e.Display.Normal*e.Display.Width/10.0));
+                    using (Pen p = new Pen(display_col, 1)) g.DrawEllipse(p, new RectangleF(pt.X-2, pt.Y-2, 4, 4));
+                    using (Pen p = new Pen(display_col, 1)) g.DrawLine(p, pt,VectorToControl(e.Display.Center + e.Display.Normal*e.Display.Width/10.0));
                     
                 }
                 else if (e.Display.IsCalibrating)
@@ -402,9 +407,9 @@ namespace BraneVio.Controls
                         pt = GetPoint2D(e.Display.corners[i]);
                         viewpt = ViewToControl(pt);
 
-                        g.FillEllipse(new SolidBrush(display_col),
+                        using (SolidBrush b = new SolidBrush(display_col)) g.FillEllipse(b,
                             new RectangleF(viewpt.X - 3f, viewpt.Y - 3f, 6, 6));
-                        g.DrawEllipse(new Pen(display_col, 1),
+                        using (Pen p = new Pen(display_col, 1)) g.DrawEllipse(p,
                             new RectangleF(viewpt.X - 5f, viewpt.Y - 5f, 10, 10));
                     }
                 }
@@ -417,7 +422,7 @@ namespace BraneVio.Controls
             foreach (PointEntry pe in lPoints)
             {
                 p = VectorToControl(pe.Point);
-                g.FillEllipse(new SolidBrush(pe.Color), new RectangleF(
+                using (SolidBrush b = new SolidBrush(pe.Color)) g.FillEllipse(b, new RectangleF(
                         p.X - 2, p.Y - 2, 4, 4));
             }
         }
@@ -429,7 +434,7 @@ namespace BraneVio.Controls
             {
                 p1 = VectorToControl(ve.Start);
                 p2 = VectorToControl(ve.Start + ve.Vector);
-                g.DrawLine(new Pen(ve.Color, 1), p1, p2);
+                using (Pen p = new Pen(ve.Color, 1)) g.DrawLine(p, p1, p2);
             }
         }
 
@@ -477,6 +482,7 @@ namespace BraneVio.Controls
             if (e.Button == System.Windows.Forms.MouseButtons.Left && isdragging)
             {
                 offset = new PointF(origoffset.X + (e.X - mousedown.X), origoffset.Y + (e.Y - mousedown.Y));
+                Invalidate();
             }
         }
 
@@ -492,7 +498,7 @@ namespace BraneVio.Controls
 
         private void ViconSubjectView2D_MouseUp(object sender, MouseEventArgs e)
         {
-            if (e.Button != System.Windows.Forms.MouseButtons.Left)
+            if (e.Button == System.Windows.Forms.MouseButtons.Left)
             {
                 isdragging = false;
             }
@@ -550,6 +556,7 @@ namespace BraneVio.Controls
             {
                 components.Dispose();
             }
+            if (disposing) ViconManager.DataUpdated -= new EventHandler(manager_DataUpdated);
             base.Dispose(disposing);
         }
 

@@ -378,7 +378,7 @@ namespace BraneVio.Space
             velocity = new Vector3();
             acceleration = new Vector3();
 
-            double d;
+            double d, total = 0;
             foreach (ViconMarker m in subject.Segments[centresegment].Markers)
             {
                 d = motionweight[m];
@@ -390,7 +390,9 @@ namespace BraneVio.Space
 
                 velocity += m.Velocity * (d / maxweight);
                 acceleration += m.Acceleration * (d / maxweight);
+                total += d / maxweight;
             }
+            if (total > 0) { velocity = velocity / total; acceleration = acceleration / total; }
         }
 
         /// <summary>
