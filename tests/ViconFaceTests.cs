@@ -131,4 +131,19 @@ public class ViconFaceTests : IDisposable
         Face face = new Face(new PointF(640, 512), new SizeF(640, 512), parent, space, display, new Flashlight(wand), head);
         Assert.Equal(1, Field<int>(face, "watch"));
     }
+
+    [Fact]
+    public void TheTongueMovesAQuarterOfTheMouthAtFullOffset()
+    {
+        Mouth mouth = new Mouth(new PointF(100, 50), new SizeF(80, 40));
+        mouth.SetLipOffset(1, 1, 1, 1, 1, 1, 1, 1);
+        mouth.SetTongueOffset(1, 0);
+        for (int i = 0; i < 200; i++) mouth.Update();
+        using (Bitmap b = new Bitmap(200, 100))
+        {
+            using (Graphics g = Graphics.FromImage(b)) mouth.Render(g);
+            // The tongue, 40 pixels wide, now spans x 100 to 140 instead of 80 to 120.
+            Assert.Equal(Color.FromArgb(128, 64, 64).ToArgb(), b.GetPixel(135, 55).ToArgb());
+        }
+    }
 }

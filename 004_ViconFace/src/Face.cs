@@ -262,7 +262,7 @@ namespace ViconFace
                 if (!rprHead.PointsToward) { SetExpression(Expression.Sad); PlaySound("G-Sad" + rnd.Next(1, 3) + ".wav"); }
                 else if (rprHead.Distance > 0 && rprHead.Distance < 200) { SetExpression(Expression.Angry); PlaySound("F-Angry" + rnd.Next(1, 3) + ".wav"); }
                 else if (head.IsVisible && head.MassMarker.Velocity.Magnitude > 2000) { SetExpression(Expression.Surprised); PlaySound("B-Surprised" + rnd.Next(1, 3) + ".wav"); }
-                if (light.Subject.IsVisible && light.Subject.MassMarker.Velocity.Magnitude - head.MassMarker.Velocity.Magnitude > 3000) { SetExpression(Expression.Afraid); PlaySound("C-Afraid" + rnd.Next(1, 3) + ".wav"); }
+                else if (light.Subject.IsVisible && light.Subject.MassMarker.Velocity.Magnitude - head.MassMarker.Velocity.Magnitude > 3000) { SetExpression(Expression.Afraid); PlaySound("C-Afraid" + rnd.Next(1, 3) + ".wav"); }
                 else if (!head.IsVisible && !light.Subject.IsVisible) { SetExpression(Expression.Sad); PlaySound("G-Sad" + rnd.Next(1, 3) + ".wav"); }
             }
             if (expression == Expression.Sad)

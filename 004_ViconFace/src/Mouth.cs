@@ -123,16 +123,16 @@ namespace ViconFace
             RectangleF bounds;
 
             bounds = new RectangleF(location.X - size.Width / 2, location.Y - size.Height / 2, size.Width, size.Height);
-            g.FillRectangle(new SolidBrush(darkfleshcolor), bounds);
+            using (SolidBrush b = new SolidBrush(darkfleshcolor)) g.FillRectangle(b, bounds);
 
-            bounds = new RectangleF(location.X - size.Width / 4 + tongueoffset.X, location.Y - size.Height / 6 + tongueoffset.Y, size.Width / 2, size.Height);
-            g.FillEllipse(new SolidBrush(fleshcolor), bounds);
+            bounds = new RectangleF(location.X - size.Width / 4 + tongueoffset.X * size.Width / 4, location.Y - size.Height / 6 + tongueoffset.Y * size.Height / 2, size.Width / 2, size.Height);
+            using (SolidBrush b = new SolidBrush(fleshcolor)) g.FillEllipse(b, bounds);
 
             bounds = new RectangleF(location.X - size.Width * 7 / 16, location.Y - size.Height / 2, size.Width * 7 / 8, teethgap * size.Height / 2);
-            g.FillRectangle(new SolidBrush(toothcolor), bounds);
+            using (SolidBrush b = new SolidBrush(toothcolor)) g.FillRectangle(b, bounds);
 
             bounds = new RectangleF(location.X - size.Width * 7 / 16, location.Y + (1 - teethgap) * size.Height / 2, size.Width * 7 / 8, teethgap * size.Height / 2);
-            g.FillRectangle(new SolidBrush(toothcolor), bounds);
+            using (SolidBrush b = new SolidBrush(toothcolor)) g.FillRectangle(b, bounds);
 
             g.FillPolygon(Brushes.Black, upperlip);
             g.FillPolygon(Brushes.Black, lowerlip);
