@@ -152,7 +152,7 @@ namespace ViconDraw {
 		private void RayParent_VisibleChanged(TrackedSubject tsubj) {
 			if (tsubj.IsVisible == false) {
 				lookoffset = new Point(0, 0);
-				canvasloc = new Point(centre.X - canvas.Width / 2 - (int)(lookoffset.X * LOOK_OFFSET_FACTOR), centre.Y - canvas.Height / 2 - (int)(lookoffset.Y * LOOK_OFFSET_FACTOR));
+				canvasloc = new Point(centre.X - canvassize.Width / 2 - (int)(lookoffset.X * LOOK_OFFSET_FACTOR), centre.Y - canvassize.Height / 2 - (int)(lookoffset.Y * LOOK_OFFSET_FACTOR));
 			}
 		}
 
@@ -182,6 +182,7 @@ namespace ViconDraw {
 				Graphics gph = Graphics.FromImage(canvas);
 				gph.SmoothingMode = SmoothingMode.AntiAlias;
 				gph.DrawLine(drawingpen, mLoc, lastpoint);
+				gph.Dispose();
 				lastpoint = mLoc;
 			}
 			else firstpoint = true;
@@ -194,12 +195,13 @@ namespace ViconDraw {
 				int r = (int) (MIN_PEN_WIDTH + ((WAND_BACK_HOVER - rprPencilBackDisplay.Distance) / WAND_BACK_HOVER) * PEN_VARIANCE);
 				Graphics c = Graphics.FromImage(canvas);
 				c.SmoothingMode = SmoothingMode.AntiAlias;
-				c.FillEllipse(new SolidBrush(CANVAS_COLOR), new Rectangle(mLoc.X - r, mLoc.Y - r, r * 2, r * 2));
+				using (SolidBrush b = new SolidBrush(CANVAS_COLOR)) c.FillEllipse(b, new Rectangle(mLoc.X - r, mLoc.Y - r, r * 2, r * 2));
+				c.Dispose();
 			}
 		}
 
 		private void rprPencilBackDisplay_TouchDown(RayPlaneRelation e) {
-			Graphics.FromImage(canvas).Clear(CANVAS_COLOR);
+			using (Graphics g = Graphics.FromImage(canvas)) g.Clear(CANVAS_COLOR);
 			SoundPlayer player = new SoundPlayer(GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.click.wav"));
 			player.Play();
 		}
@@ -217,14 +219,14 @@ namespace ViconDraw {
 			if (rprPencilForeDisplay.PointsToward) {
 				Point wSL = PointToClient(rprPencilForeDisplay.ScreenIntersection);
 				Rectangle iRect = new Rectangle(new Point(wSL.X - 25, wSL.Y - 25), new Size(50, 50));
-				e.Graphics.DrawEllipse(new Pen(System.Drawing.Color.FromArgb(((rprPencilForeDisplay.Distance < WAND_FORE_HOVER) ? 64 : 32), drawingpen.Color), 5), iRect);
+				using (Pen p = new Pen(System.Drawing.Color.FromArgb(((rprPencilForeDisplay.Distance < WAND_FORE_HOVER) ? 64 : 32), drawingpen.Color), 5)) e.Graphics.DrawEllipse(p, iRect);
 			}
 
 			if (rprPencilBackDisplay.PointsToward) {
 				Point wSL = PointToClient(rprPencilBackDisplay.ScreenIntersection);
 				Rectangle eRect = new Rectangle(new Point(wSL.X - 20, wSL.Y - 20), new Size(40, 40));
-				e.Graphics.DrawEllipse(new Pen(System.Drawing.Color.FromArgb(((rprPencilBackDisplay.Distance < WAND_BACK_HOVER) ? 128 : 32), drawingpen.Color), 2), eRect);
-				e.Graphics.FillEllipse(new SolidBrush(System.Drawing.Color.FromArgb(((rprPencilBackDisplay.Distance < WAND_BACK_HOVER) ? 64 : 16), CANVAS_COLOR)), eRect);
+				using (Pen p = new Pen(System.Drawing.Color.FromArgb(((rprPencilBackDisplay.Distance < WAND_BACK_HOVER) ? 128 : 32), drawingpen.Color), 2)) e.Graphics.DrawEllipse(p, eRect);
+				using (SolidBrush b = new SolidBrush(System.Drawing.Color.FromArgb(((rprPencilBackDisplay.Distance < WAND_BACK_HOVER) ? 64 : 16), CANVAS_COLOR))) e.Graphics.FillEllipse(b, eRect);
 			}
 		}
 
