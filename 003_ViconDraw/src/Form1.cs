@@ -202,8 +202,12 @@ namespace ViconDraw {
 
 		private void rprPencilBackDisplay_TouchDown(RayPlaneRelation e) {
 			using (Graphics g = Graphics.FromImage(canvas)) g.Clear(CANVAS_COLOR);
-			SoundPlayer player = new SoundPlayer(GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.click.wav"));
-			player.Play();
+			// Load reads the whole sound at once, so the stream and the player can go while it plays.
+			using (System.IO.Stream s = GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.click.wav"))
+			using (SoundPlayer player = new SoundPlayer(s)) {
+				player.Load();
+				player.Play();
+			}
 		}
 
 		private void Form1_Paint(object sender, System.Windows.Forms.PaintEventArgs e) {
@@ -257,19 +261,28 @@ namespace ViconDraw {
 		private void colorMenu_SelectionChanged(object sender, System.EventArgs e) {
 			UpdateShades();
 			drawingpen.Color = shadeMenu.SelectedItem.BackColor;
-			SoundPlayer player = new SoundPlayer(GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.pop.wav"));
-			player.Play();
+			using (System.IO.Stream s = GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.pop.wav"))
+			using (SoundPlayer player = new SoundPlayer(s)) {
+				player.Load();
+				player.Play();
+			}
 		}
 
 		private void shadeMenu_SelectionChanged(object sender, System.EventArgs e) {
 			drawingpen.Color = shadeMenu.SelectedItem.BackColor;
-			SoundPlayer player = new SoundPlayer(GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.pop.wav"));
-			player.Play();
+			using (System.IO.Stream s = GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.pop.wav"))
+			using (SoundPlayer player = new SoundPlayer(s)) {
+				player.Load();
+				player.Play();
+			}
 		}
 
 		private void shadeMenu_HoverChanged(object sender, System.EventArgs e) {
-			SoundPlayer player = new SoundPlayer(GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.tap.wav"));
-			player.Play();
+			using (System.IO.Stream s = GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.tap.wav"))
+			using (SoundPlayer player = new SoundPlayer(s)) {
+				player.Load();
+				player.Play();
+			}
 		}
 
 		#region Windows Form Designer generated code

@@ -347,6 +347,9 @@ namespace ViconFace
 
             if (snd != null) snd.Dispose();
             snd = new System.Media.SoundPlayer(s);
+            // Load reads the whole sound at once, so the stream can go while it plays.
+            snd.Load();
+            s.Dispose();
             snd.Play();
         }
 
