@@ -9,62 +9,26 @@ namespace BraneVio.Space
     /// </summary>
     public abstract class TrackedSubject
     {
-        #region public event SubjectChanged StatusChanged
-        private SubjectChangedHandler statusChanged;
         /// <summary>
         /// Occurs when the underlying ViconSubject is added or removed.
         /// </summary>
         [Description("Occurs when the underlying ViconSubject is added or removed.")]
-        public event SubjectChangedHandler StatusChanged
-        {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { statusChanged = (SubjectChangedHandler)Delegate.Combine(statusChanged, value); }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { statusChanged = (SubjectChangedHandler)Delegate.Remove(statusChanged, value); }
-        }
-        #endregion
-        #region public event SubjectChanged SubjectMove
-        private SubjectChangedHandler subjectMove;
+        public event SubjectChangedHandler StatusChanged;
         /// <summary>
         /// Occurs when the subject's location changes beyond a threshold.
         /// </summary>
         [Description("Occurs when the subject's location changes beyond a threshold.")]
-        public event SubjectChangedHandler SubjectMove
-        {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { subjectMove = (SubjectChangedHandler)Delegate.Combine(subjectMove, value); }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { subjectMove = (SubjectChangedHandler)Delegate.Remove(subjectMove, value); }
-        }
-        #endregion
-        #region public event SubjectChanged SubjectHover
-        private SubjectChangedHandler subjectHover;
+        public event SubjectChangedHandler SubjectMove;
         /// <summary>
         /// Occurs when the subject's location remains below a threshold for a given period of time.
         /// </summary>
         [Description("Occurs when the subject's location remains below a threshold for a given period of time.")]
-        public event SubjectChangedHandler SubjectHover
-        {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { subjectHover = (SubjectChangedHandler)Delegate.Combine(subjectHover, value); }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { subjectHover = (SubjectChangedHandler)Delegate.Remove(subjectHover, value); }
-        }
-        #endregion
-        #region public event SubjectChanged VisibleChanged
-        private SubjectChangedHandler visibleChanged;
+        public event SubjectChangedHandler SubjectHover;
         /// <summary>
         /// Occurs when the ViconSubject's visibility changed.
         /// </summary>
         [Description("Occurs when the ViconSubject's visibility changed.")]
-        public event SubjectChangedHandler VisibleChanged
-        {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { visibleChanged = (SubjectChangedHandler)Delegate.Combine(visibleChanged, value); }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { visibleChanged = (SubjectChangedHandler)Delegate.Remove(visibleChanged, value); }
-        }
-        #endregion
+        public event SubjectChangedHandler VisibleChanged;
         private string subjectname = "";
         private ViconSubject subject = null;
         /// <summary>
@@ -124,7 +88,7 @@ namespace BraneVio.Space
                 lastorigin = Location;
 
                 // FIRE SubjectMove EVENT
-                if (subjectMove != null) subjectMove(this);
+                if (SubjectMove != null) SubjectMove(this);
             }
             else // check for hover
                 if (!hovernotified && ((DateTime.Now.Ticks - lastmove.Ticks) / TimeSpan.TicksPerMillisecond) > hoverinterval)
@@ -132,7 +96,7 @@ namespace BraneVio.Space
                     hovernotified = true;
 
                     // FIRE SubjectHover EVENT
-                    if (subjectHover != null) subjectHover(this);
+                    if (SubjectHover != null) SubjectHover(this);
                 }
         }
 
@@ -297,14 +261,14 @@ namespace BraneVio.Space
                 OnUpdatePointingVectors();
                 OnSetCentreMass(out centresegment, out centremass);
                 ProcessCentreMass();
-                if (statusChanged != null) statusChanged(this);
+                if (StatusChanged != null) StatusChanged(this);
             }
             else if (subject != null && !ViconManager.HasSubject(subjectname))
             {
                 subject.VisibleChanged -= new EventHandler(subject_VisibleChanged);
                 subject = null;
                 OnSubjectRemoved();
-                if (statusChanged != null) statusChanged(this);
+                if (StatusChanged != null) StatusChanged(this);
             }
             else if (subject != null)
             {
@@ -492,7 +456,7 @@ namespace BraneVio.Space
 
         void subject_VisibleChanged(object sender, EventArgs e)
         {
-            if (visibleChanged != null) visibleChanged(this);
+            if (VisibleChanged != null) VisibleChanged(this);
         }
     }
 }
