@@ -478,17 +478,16 @@ namespace BraneVio {
             } // End Lock Schema
             // Add any VSK file definition information to the loaded subjects.
             foreach (ViconSubject subject in Subjects) {
-                ViconSubject tmplatestsub = subject;
                 // These characters are removed from the subject name to build the file name: a
                 // subject named "Sub 1.A" looks for vsk\Sub1A.vsk under the startup folder.
                 string invalidchars =" ~`!@#$%^&*()+=\\|{}[]<>,.:;\"'";
-                string fileName = tmplatestsub.Name;
+                string fileName = subject.Name;
                 foreach (char c in invalidchars.ToCharArray()) fileName = fileName.Replace(c.ToString(), "");
                 FileInfo filePath = new FileInfo(Application.StartupPath.TrimEnd('\\') + '\\' + VSK_SUBFOLDER + "\\" + fileName + ".vsk");
                 // Subjects with no matching file stay as parsed; binding runs after SchemaLock is
                 // released, once the lists are complete, and SchemaUpdated fires after every
                 // subject has been checked.
-                if (filePath.Exists) new ViconSkeletonDefinition(filePath).BindSubject(tmplatestsub);
+                if (filePath.Exists) new ViconSkeletonDefinition(filePath).BindSubject(subject);
             }
             // Notify the listeners of the update.
             if (SchemaUpdated != null) SchemaUpdated(null, new EventArgs());
@@ -671,8 +670,7 @@ namespace BraneVio {
             } catch (IOException err) {
                 Console.WriteLine(typeof(ViconManager) + ".GetInt(): " + err.StackTrace + "\n" + err.StackTrace);
             }
-            int data = System.BitConverter.ToInt32(buffer, 0);
-            return data;
+            return System.BitConverter.ToInt32(buffer, 0);
         } // End method GetInt
         // Returns a string reply from the next [count] bytes in the stream.
         private static string GetString() {
@@ -715,17 +713,15 @@ namespace BraneVio {
             } catch (IOException err) {
                 Console.WriteLine(typeof(ViconManager) + ".GetDouble(): " + err.StackTrace + "\n" + err.StackTrace);
             }
-            double data = System.BitConverter.ToDouble(buffer, 0);
-            return data;
+            return System.BitConverter.ToDouble(buffer, 0);
         } // End method GetDouble
 
         // Skip packet size and type, then compare the packet type
         private static Boolean GetReplyHeader(EPacket packetType) {
-            // The header is the packet id followed by the type; Enum.Parse on numeric text accepts
-            // values that have no named member, so an unknown id gives an unnamed EPacket instead
-            // of throwing.
-            EPacket gotPacketType = (EPacket)Enum.Parse(typeof(EPacket),GetInt() + "");
-            EType gotType = (EType)Enum.Parse(typeof(EType),GetInt() + "");
+            // The header is the packet id followed by the type; an unknown id gives an unnamed
+            // EPacket.
+            EPacket gotPacketType = (EPacket)GetInt();
+            EType gotType = (EType)GetInt();
             // The packet id is checked before the type; either mismatch is logged and reported as
             // false.
             if (gotPacketType != packetType) {

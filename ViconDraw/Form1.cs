@@ -243,8 +243,7 @@ namespace ViconDraw {
 		}
 
 		private Color BlendColor(Color color1, Color color2, float blend) {
-			Color blendc = Color.FromArgb((byte)(color1.A * blend + color2.A * (1 - blend)), (byte)(color1.R * blend + color2.R * (1 - blend)), (byte)(color1.G * blend + color2.G * (1 - blend)), (byte)(color1.B * blend + color2.B * (1 - blend)));
-			return blendc;
+			return Color.FromArgb((byte)(color1.A * blend + color2.A * (1 - blend)), (byte)(color1.R * blend + color2.R * (1 - blend)), (byte)(color1.G * blend + color2.G * (1 - blend)), (byte)(color1.B * blend + color2.B * (1 - blend)));
 		}
 
 		private void UpdateShades() {

@@ -232,7 +232,7 @@ namespace ViconFace
                 Vector3 w = ViconSpace.PlaneToWorld(display, new Vector3((eyes[0].Location.X + eyes[1].Location.X) / 2, (eyes[0].Location.Y + eyes[1].Location.Y) / 2, 0));
                 Vector3 h = head.CentreOfMass;
                 Vector3 a = h - w;
-                expratio = 1f - (float)Math.Max(0, ((float)a.Magnitude - 300) / 2000);
+                expratio = 1f - Math.Max(0, ((float)a.Magnitude - 300) / 2000);
             }
 
             if (expression == Expression.Indifferent)

@@ -145,7 +145,7 @@ namespace BraneVio.Collision {
             Vector3 vecR1 = ray1.Origin + (ray1.Direction * t1);
             Vector3 vecR2 = ray2.Origin + (ray2.Direction * t2);
 
-            this.collides = vecR1.Equals(vecR2);;
+            this.collides = vecR1.Equals(vecR2);
             this.distance = t1;
             this.nearestpoint = vecR1;
             if(this.collides) this.intersectpoint = vecR1;

@@ -223,7 +223,7 @@ namespace BraneVio.Controls
         internal RectangleF GetViewBounds()
         {
             PointF p1 = ControlToView(new PointF(0, 0));
-            PointF p2 = ControlToView(new PointF((float)Width, (float)Height));
+            PointF p2 = ControlToView(new PointF(Width, Height));
             return new RectangleF(Math.Min(p1.X, p2.X), Math.Min(p1.Y, p2.Y),
                 Math.Abs(p1.X - p2.X), Math.Abs(p2.Y - p1.Y));
         }

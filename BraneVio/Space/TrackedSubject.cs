@@ -304,12 +304,12 @@ namespace BraneVio.Space
         [Description("Callback that must update the collision volume according to the current position of subject markers.")]
         protected virtual void OnUpdateCollisionVolume()
         {
-            Vector3 centre = new Vector3(); double rad = 0; ViconMarker m; Vector3 ct;
-            foreach (ViconMarker mm in subject.Markers) { m = mm; centre += m.Location; }
-            ct = centre / (double)subject.Markers.Count;
-            foreach (ViconMarker mm in subject.Markers)
+            Vector3 centre = new Vector3(); double rad = 0; Vector3 ct;
+            foreach (ViconMarker m in subject.Markers) { centre += m.Location; }
+            ct = centre / subject.Markers.Count;
+            foreach (ViconMarker m in subject.Markers)
             {
-                m = mm; rad = Math.Max(rad, (m.Location - ct).Magnitude);
+                rad = Math.Max(rad, (m.Location - ct).Magnitude);
             }
             ((BraneVio.Collision.Sphere)collisionvolume).Set(ct, rad);
         }
