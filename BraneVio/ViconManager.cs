@@ -565,10 +565,10 @@ namespace BraneVio {
                 // of range or an InvalidDataException while reading the schema, lands in the catch
                 // below.
                 switch (err.ErrorCode) {
-                    case 10050:
+                    case (int)SocketError.NetworkDown:
                         Console.WriteLine(typeof(ViconManager) + ".Connect(): Network is down.");
                         break;
-                    case 10051:
+                    case (int)SocketError.NetworkUnreachable:
                         Console.WriteLine(typeof(ViconManager).GetType().ToString() + ".Connect(): Network is unreachable.");
                         break;
                     default:

@@ -64,7 +64,7 @@ namespace BraneVio
                         velocity.Y += lDeltas[i].Y;
                         velocity.Z += lDeltas[i].Z;
                     }
-                    double interval = (lHistory[first + i].TimeStamp.Ticks - lHistory[first].TimeStamp.Ticks) / 10000000.0;
+                    double interval = (lHistory[first + i].TimeStamp.Ticks - lHistory[first].TimeStamp.Ticks) / (double)TimeSpan.TicksPerSecond;
                     velocity = velocity / interval;
 
                     //Dont set acceleration until we have more than one velocity delta to measure
