@@ -15,8 +15,8 @@ namespace ViconDraw {
 
 		private const int SHADOW_OFFSET = 5;
 		private const float LOOK_OFFSET_FACTOR = 0.2f;
-		private const double WAND_FORE_HOVER = 400;
-		private const double WAND_BACK_HOVER = 650;
+		private const double PENCIL_FORE_HOVER = 400;
+		private const double PENCIL_BACK_HOVER = 650;
 		private const float MIN_PEN_WIDTH = 3;
 		private const float PEN_VARIANCE = 150;
 		private const float ZOOM_MAX = 3;
@@ -48,7 +48,7 @@ namespace ViconDraw {
 		private PlaneSubjectRelation psrPencilDisplay = null;
 		private RayPlaneRelation rprPencilForeDisplay = null;
 		private RayPlaneRelation rprPencilBackDisplay = null;
-		private SubjectRelation subHatWand = null;
+		private SubjectRelation subHatPencil = null;
 
 		/// <summary>
 		/// Required designer variable.
@@ -91,16 +91,16 @@ namespace ViconDraw {
 		private void Form1_Load(object sender, System.EventArgs e) {
 
 			
-			bool userCancel = viconComponent1.WaitForConnection(false);
-			if (userCancel == false) {
+			bool ready = viconComponent1.WaitForConnection(false);
+			if (ready == false) {
 				Application.Exit();
 				return;
 			}
 			display = new DisplayPlane("SmartBoard", Screen.PrimaryScreen);
-			userCancel = display.IsCalibrated;
-			if (userCancel == false) {
-				userCancel = display.ShowCalibrationDialog();
-				if (userCancel == false) {
+			ready = display.IsCalibrated;
+			if (ready == false) {
+				ready = display.ShowCalibrationDialog();
+				if (ready == false) {
 					Application.Exit();
 					return;
 				}
@@ -121,12 +121,12 @@ namespace ViconDraw {
 
 			psrPencilDisplay = viconSpace1.GetRelation(pencil, display);
 			rprPencilForeDisplay = psrPencilDisplay["Default"];
-			rprPencilForeDisplay.PointMove += new RayPlaneUpdateHandler(rprWandForeDisplay_PointMove);
+			rprPencilForeDisplay.PointMove += new RayPlaneUpdateHandler(rprPencilForeDisplay_PointMove);
 			rprPencilBackDisplay = psrPencilDisplay["Backpoint"];
-			rprPencilBackDisplay.PointMove += new RayPlaneUpdateHandler(rprWandBackDisplay_PointMove);
+			rprPencilBackDisplay.PointMove += new RayPlaneUpdateHandler(rprPencilBackDisplay_PointMove);
 			rprPencilBackDisplay.TouchDown += new RayPlaneUpdateHandler(rprPencilBackDisplay_TouchDown);
 
-			subHatWand = viconSpace1.GetRelation(hat, pencil);
+			subHatPencil = viconSpace1.GetRelation(hat, pencil);
 
 			canvas = new Bitmap(1024, 600);
 			Graphics.FromImage(canvas).Clear(CANVAS_COLOR);
@@ -170,11 +170,11 @@ namespace ViconDraw {
 			canvasloc = new Point(centre.X - canvassize.Width / 2 - (int)(lookoffset.X * LOOK_OFFSET_FACTOR), centre.Y - canvassize.Height / 2 - (int)(lookoffset.Y * LOOK_OFFSET_FACTOR));
 		}
 
-		private void rprWandForeDisplay_PointMove(RayPlaneRelation e) {
-			if (e.Distance < WAND_FORE_HOVER) {
+		private void rprPencilForeDisplay_PointMove(RayPlaneRelation e) {
+			if (e.Distance < PENCIL_FORE_HOVER) {
 				Point mSL = PointToClient(rprPencilForeDisplay.ScreenIntersection);
 				Point mLoc = new Point((int)((mSL.X - canvasloc.X) / zoom), (int)((mSL.Y - canvasloc.Y) / zoom));
-				drawingpen.Width = (float) (MIN_PEN_WIDTH + ((WAND_FORE_HOVER - rprPencilForeDisplay.Distance) / WAND_FORE_HOVER) * PEN_VARIANCE);
+				drawingpen.Width = (float) (MIN_PEN_WIDTH + ((PENCIL_FORE_HOVER - rprPencilForeDisplay.Distance) / PENCIL_FORE_HOVER) * PEN_VARIANCE);
 				if (firstpoint) {
 					lastpoint = mLoc;
 					firstpoint = false;
@@ -188,11 +188,11 @@ namespace ViconDraw {
 			else firstpoint = true;
 		}
 
-		private void rprWandBackDisplay_PointMove(RayPlaneRelation e) {
-			if (e.Distance < WAND_BACK_HOVER) {
+		private void rprPencilBackDisplay_PointMove(RayPlaneRelation e) {
+			if (e.Distance < PENCIL_BACK_HOVER) {
 				Point mSL = PointToClient(e.ScreenIntersection);
 				Point mLoc = new Point((int)((mSL.X - canvasloc.X) / zoom), (int)((mSL.Y - canvasloc.Y) / zoom));
-				int r = (int) (MIN_PEN_WIDTH + ((WAND_BACK_HOVER - rprPencilBackDisplay.Distance) / WAND_BACK_HOVER) * PEN_VARIANCE);
+				int r = (int) (MIN_PEN_WIDTH + ((PENCIL_BACK_HOVER - rprPencilBackDisplay.Distance) / PENCIL_BACK_HOVER) * PEN_VARIANCE);
 				Graphics c = Graphics.FromImage(canvas);
 				c.SmoothingMode = SmoothingMode.AntiAlias;
 				using (SolidBrush b = new SolidBrush(CANVAS_COLOR)) c.FillEllipse(b, new Rectangle(mLoc.X - r, mLoc.Y - r, r * 2, r * 2));
@@ -223,14 +223,14 @@ namespace ViconDraw {
 			if (rprPencilForeDisplay.PointsToward) {
 				Point wSL = PointToClient(rprPencilForeDisplay.ScreenIntersection);
 				Rectangle iRect = new Rectangle(new Point(wSL.X - 25, wSL.Y - 25), new Size(50, 50));
-				using (Pen p = new Pen(System.Drawing.Color.FromArgb(((rprPencilForeDisplay.Distance < WAND_FORE_HOVER) ? 64 : 32), drawingpen.Color), 5)) e.Graphics.DrawEllipse(p, iRect);
+				using (Pen p = new Pen(System.Drawing.Color.FromArgb(((rprPencilForeDisplay.Distance < PENCIL_FORE_HOVER) ? 64 : 32), drawingpen.Color), 5)) e.Graphics.DrawEllipse(p, iRect);
 			}
 
 			if (rprPencilBackDisplay.PointsToward) {
 				Point wSL = PointToClient(rprPencilBackDisplay.ScreenIntersection);
 				Rectangle eRect = new Rectangle(new Point(wSL.X - 20, wSL.Y - 20), new Size(40, 40));
-				using (Pen p = new Pen(System.Drawing.Color.FromArgb(((rprPencilBackDisplay.Distance < WAND_BACK_HOVER) ? 128 : 32), drawingpen.Color), 2)) e.Graphics.DrawEllipse(p, eRect);
-				using (SolidBrush b = new SolidBrush(System.Drawing.Color.FromArgb(((rprPencilBackDisplay.Distance < WAND_BACK_HOVER) ? 64 : 16), CANVAS_COLOR))) e.Graphics.FillEllipse(b, eRect);
+				using (Pen p = new Pen(System.Drawing.Color.FromArgb(((rprPencilBackDisplay.Distance < PENCIL_BACK_HOVER) ? 128 : 32), drawingpen.Color), 2)) e.Graphics.DrawEllipse(p, eRect);
+				using (SolidBrush b = new SolidBrush(System.Drawing.Color.FromArgb(((rprPencilBackDisplay.Distance < PENCIL_BACK_HOVER) ? 64 : 16), CANVAS_COLOR))) e.Graphics.FillEllipse(b, eRect);
 			}
 		}
 

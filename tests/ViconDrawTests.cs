@@ -142,8 +142,8 @@ public class ViconDrawTests : IDisposable
         back = space.GetRelation(pencil, display)["Backpoint"];
         Field("rprPencilForeDisplay").SetValue(form, fore);
         Field("rprPencilBackDisplay").SetValue(form, back);
-        Hook(fore, "PointMove", "rprWandForeDisplay_PointMove");
-        Hook(back, "PointMove", "rprWandBackDisplay_PointMove");
+        Hook(fore, "PointMove", "rprPencilForeDisplay_PointMove");
+        Hook(back, "PointMove", "rprPencilBackDisplay_PointMove");
         Hook(back, "TouchDown", "rprPencilBackDisplay_TouchDown");
         Field("canvas").SetValue(form, canvas);
         Graphics.FromImage(canvas).Clear(Color.Black);
