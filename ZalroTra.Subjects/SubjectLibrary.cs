@@ -111,8 +111,8 @@ namespace ZalroTra.Subjects
         }
         protected override void OnUpdateCollisionVolume()
         {
-            Vector3 v3 = this.Markers["BrimBase"].Location + this.Markers["BrimBase"].Location - this.Markers["BrimTip"].Location;
-            (this.collisionvolume as Sphere).Set(v3, (v3-this.Markers["BrimTip"].Location).Magnitude);
+            Vector3 centre = this.Markers["BrimBase"].Location + this.Markers["BrimBase"].Location - this.Markers["BrimTip"].Location;
+            (this.collisionvolume as Sphere).Set(centre, (centre-this.Markers["BrimTip"].Location).Magnitude);
         }
     }
 }

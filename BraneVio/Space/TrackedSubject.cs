@@ -304,14 +304,14 @@ namespace BraneVio.Space
         [Description("Callback that must update the collision volume according to the current position of subject markers.")]
         protected virtual void OnUpdateCollisionVolume()
         {
-            Vector3 centre = new Vector3(); double rad = 0; Vector3 ct;
-            foreach (ViconMarker m in subject.Markers) { centre += m.Location; }
-            ct = centre / subject.Markers.Count;
+            Vector3 sum = new Vector3(); double rad = 0; Vector3 centre;
+            foreach (ViconMarker m in subject.Markers) { sum += m.Location; }
+            centre = sum / subject.Markers.Count;
             foreach (ViconMarker m in subject.Markers)
             {
-                rad = Math.Max(rad, (m.Location - ct).Magnitude);
+                rad = Math.Max(rad, (m.Location - centre).Magnitude);
             }
-            ((BraneVio.Collision.Sphere)collisionvolume).Set(ct, rad);
+            ((BraneVio.Collision.Sphere)collisionvolume).Set(centre, rad);
         }
 
         /// <summary>
