@@ -202,12 +202,7 @@ namespace ViconDraw {
 
 		private void rprPencilBackDisplay_TouchDown(RayPlaneRelation e) {
 			using (Graphics g = Graphics.FromImage(canvas)) g.Clear(CANVAS_COLOR);
-			// Load reads the whole sound at once, so the stream and the player can go while it plays.
-			using (System.IO.Stream s = GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.click.wav"))
-			using (SoundPlayer player = new SoundPlayer(s)) {
-				player.Load();
-				player.Play();
-			}
+			PlaySound("click.wav");
 		}
 
 		private void Form1_Paint(object sender, System.Windows.Forms.PaintEventArgs e) {
@@ -260,24 +255,21 @@ namespace ViconDraw {
 		private void colorMenu_SelectionChanged(object sender, System.EventArgs e) {
 			UpdateShades();
 			drawingpen.Color = shadeMenu.SelectedItem.BackColor;
-			using (System.IO.Stream s = GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.pop.wav"))
-			using (SoundPlayer player = new SoundPlayer(s)) {
-				player.Load();
-				player.Play();
-			}
+			PlaySound("pop.wav");
 		}
 
 		private void shadeMenu_SelectionChanged(object sender, System.EventArgs e) {
 			drawingpen.Color = shadeMenu.SelectedItem.BackColor;
-			using (System.IO.Stream s = GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.pop.wav"))
-			using (SoundPlayer player = new SoundPlayer(s)) {
-				player.Load();
-				player.Play();
-			}
+			PlaySound("pop.wav");
 		}
 
 		private void shadeMenu_HoverChanged(object sender, System.EventArgs e) {
-			using (System.IO.Stream s = GetType().Assembly.GetManifestResourceStream("ViconDraw.sound.tap.wav"))
+			PlaySound("tap.wav");
+		}
+
+		private void PlaySound(string filename) {
+			// Load reads the whole sound at once, so the stream and the player can go while it plays.
+			using (System.IO.Stream s = GetType().Assembly.GetManifestResourceStream("ViconDraw.sound." + filename))
 			using (SoundPlayer player = new SoundPlayer(s)) {
 				player.Load();
 				player.Play();
